@@ -1,6 +1,7 @@
 using System;
 
 using UnityEngine;
+using Object = System.Object;
 
 namespace EvvoVo
 {

@@ -1,0 +1,7 @@
+namespace EvvoVo
+{
+    public interface NetTask
+    {
+        bool Step();
+    }
+}
