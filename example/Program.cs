@@ -13,11 +13,153 @@ public static class Example
 		switch (args.Length > 0 ? args[0] : string.Empty)
 		{
 			case "chat": Chat(args); break;
+			case "scroll": Scroll(float.Parse(args[1]), float.Parse(args[2])); break;
+			case "slider": Slider(float.Parse(args[1]), float.Parse(args[2])); break;
+			case "keyboard": Keyboard(args[1], args[2], args.Length > 3 ? args[3] : string.Empty); break;
+			case "cut": Cut(float.Parse(args[1]), Text(args[2])); break;
+			case "linebreak": LineBreak(float.Parse(args[1]), Text(args[2]), args); break;
 			default:
-				Console.WriteLine("usage: Example chat HOST PORT ID NAME [MESSAGE...]");
+				Console.WriteLine("usage: Example chat HOST PORT ID NAME [MESSAGE...]\n" +
+					"       Example scroll DRAG_PIXELS WHEEL\n" +
+					"       Example slider FROM_X TO_X\n" +
+					"       Example keyboard LABEL KEYBOARD_TEXT [TYPED]\n" +
+					"       Example cut WIDTH TEXT\n" +
+					"       Example linebreak WIDTH TEXT [remove] [single] [keep=N] [justify] [dontremove]");
 				Environment.Exit(2);
 				break;
 		}
+	}
+
+	static string Text(string arg)
+	{
+		return arg.Replace("\\n", "\n");
+	}
+
+	public static T Add<T>(string name, Vector3 position, Transform parent, Action<T> setup) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.SetActive(false);
+		go.transform.parent = parent;
+		go.transform.localPosition = position;
+		T component = go.AddComponent<T>();
+		setup(component);
+		go.SetActive(true);
+		return component;
+	}
+
+	public static void Scene()
+	{
+		if (Camera.main) return;
+		new GameObject("Camera").AddComponent<Camera>().transform.localPosition = new Vector3(0, 0, -10);
+		new GameObject("MUI_Input").AddComponent<MUI_Input>();
+		Engine.RunFrame();
+	}
+
+	public static void Pointer(float x, float y, bool held)
+	{
+		Input.mousePosition = new Vector3(x, y, 0);
+		Input.mouseButtons[0] = held;
+		Engine.RunFrame();
+	}
+
+	public static void Press(float x, float y, float toX, float toY)
+	{
+		Pointer(x, y, true);
+		Pointer(toX, toY, true);
+		Pointer(toX, toY, false);
+	}
+
+	static void Scroll(float dragPixels, float wheel)
+	{
+		Scene();
+		MUI_Scroll list = Add<MUI_Scroll>("List", Vector3.zero, null, s =>
+		{
+			s.size = new Vector2(0, 10);
+			s.startOffset = new Vector2(0, 5);
+		});
+		Engine.RunFrame();
+		Press(500, 500, 500, 500 + dragPixels);
+		Console.WriteLine("list after the drag: " + list.transform.localPosition);
+		Input.mouseScrollWheel = wheel;
+		Engine.RunFrame();
+		Console.WriteLine("list after the wheel: " + list.transform.localPosition);
+	}
+
+	static void Slider(float fromX, float toX)
+	{
+		Scene();
+		MUI_Slider[] sliders = new MUI_Slider[2];
+		for (int i = 0; i < 2; ++i)
+		{
+			sliders[i] = Add<MUI_Slider>("Slider", new Vector3(0, -2 * i, 0), null, s =>
+			{
+				s.transform.localScale = new Vector3(4, 1, 1);
+				s.gameObject.AddComponent<BoxCollider>();
+				s.square = new GameObject("Square").transform;
+				s.val = eSlider.Music;
+			});
+		}
+		sliders[1].SetCustomVal(0);
+		sliders[1].SetValChangedCallback((s, v) => Console.WriteLine("custom slider callback: " + v));
+		Press(fromX, 500, toX, 500);
+		Console.WriteLine("music slider in MUI_data: " + MUI_data.GetFloat(eSlider.Music));
+		Press(fromX, 300, toX, 300);
+		Console.WriteLine("custom slider: " + sliders[1].GetCustomVal() + ", music slider in MUI_data: " + MUI_data.GetFloat(eSlider.Music));
+	}
+
+	static void Keyboard(string label, string keyboardText, string typed)
+	{
+		Scene();
+		GameObject screen = new GameObject("Screen");
+		MUI_InputText field = Add<MUI_InputText>("Field", new Vector3(0, 1, 0), screen.transform, f => { });
+		MUI_ScreenKeyboard keyboard = Add<MUI_ScreenKeyboard>("Keyboard", Vector3.zero, null, k =>
+			k.label = Add<TextMesh>("KeyboardLabel", Vector3.zero, k.transform, t => { }));
+		keyboard.gameObject.SetActive(false);
+		Add<MUI_Show_ScreenKeyboard>("Button", Vector3.zero, screen.transform, b =>
+		{
+			b.gameObject.AddComponent<BoxCollider>();
+			b.keyboard = keyboard;
+			b.inputField = field;
+			b.inputLabel = Add<TextMesh>("Label", new Vector3(0, 2, 0), screen.transform, t => t.text = label);
+			b.hideScreen = screen;
+		});
+		Press(500, 500, 500, 500);
+		Console.WriteLine("keyboard shows \"" + keyboard.label.text + "\", screen shown: " + screen.activeSelf);
+		TouchScreenKeyboard.current.text = keyboardText;
+		TouchScreenKeyboard.current.done = true;
+		Engine.RunFrame();
+		Input.inputString = typed;
+		Engine.RunFrame();
+		Console.WriteLine("field: " + field.text + ", screen shown: " + screen.activeSelf + ", keyboard shown: " + keyboard.gameObject.activeSelf);
+	}
+
+	static void Cut(float width, string text)
+	{
+		TextMesh mesh = Add<MUI_cut_TextArea>("Cut", Vector3.zero, null, c =>
+		{
+			c.W = width;
+			c.GetComponent<TextMesh>().text = text;
+		}).GetComponent<TextMesh>();
+		Engine.RunFrame();
+		Console.WriteLine(mesh.text);
+	}
+
+	static void LineBreak(float width, string text, string[] options)
+	{
+		MUI_setup_LineBreak.dontRemoveLineBreaks = Array.IndexOf(options, "dontremove") > 0;
+		TextMesh mesh = Add<MUI_setup_LineBreak>("LineBreak", Vector3.zero, null, l =>
+		{
+			l.wantedWidth = width;
+			l.removeLineBreaks = Array.IndexOf(options, "remove") > 0;
+			l.removeSingleLineBreaks = Array.IndexOf(options, "single") > 0;
+			l.justifyLines = Array.IndexOf(options, "justify") > 0;
+			foreach (string option in options)
+				if (option.StartsWith("keep=")) l.leaveFirstNbreaks = int.Parse(option.Substring(5));
+			l.GetComponent<TextMesh>().text = text;
+		}).GetComponent<TextMesh>();
+		Engine.RunFrame();
+		foreach (string line in mesh.text.Split('\n'))
+			Console.WriteLine("|" + line + "|");
 	}
 
 	static void RunFrames(int ms)

@@ -43,11 +43,11 @@ namespace UnityEngine
 		public void SetActive(bool value)
 		{
 			if (active == value) return;
-			bool was = activeInHierarchy;
+			Component[] affected = GetComponentsInChildren<Component>(false);
 			active = value;
-			if (was != activeInHierarchy)
-				foreach (Behaviour b in GetComponentsInChildren<Behaviour>(true))
-					if (b.enabled && b.gameObject.active) Engine.Call(b, value ? "OnEnable" : "OnDisable");
+			if (value) affected = GetComponentsInChildren<Component>(false);
+			foreach (Component c in affected)
+				Engine.Enable(c, value);
 		}
 
 		public Component AddComponent(Type type)
@@ -58,8 +58,7 @@ namespace UnityEngine
 			c.gameObject = this;
 			components.Add(c);
 			if (c is MonoBehaviour) Engine.behaviours.Add((MonoBehaviour)c);
-			Engine.Call(c, "Awake");
-			if (c is Behaviour && activeInHierarchy && !c.destroyed) Engine.Call(c, "OnEnable");
+			if (activeInHierarchy) Engine.Enable(c, true);
 			return c;
 		}
 
@@ -105,8 +104,10 @@ namespace UnityEngine
 
 	public class Component : Object
 	{
+		internal bool awoken;
 		public GameObject gameObject { get; internal set; }
 		public Transform transform { get { return gameObject.transform; } }
+		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public T GetComponent<T>() where T : Component { return gameObject.GetComponent<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component { return gameObject.GetComponentsInChildren<T>(includeInactive); }
 	}
@@ -227,6 +228,7 @@ namespace UnityEngine
 			foreach (Coroutine c in coroutines.ToArray())
 				c.Step();
 			coroutines.RemoveAll(c => c.done);
+			Input.EndFrame();
 			while (destroyQueue.Count > 0)
 			{
 				Object o = destroyQueue[0];
@@ -251,13 +253,21 @@ namespace UnityEngine
 			{
 				Behaviour b = o as Behaviour;
 				if (b != null && b.isActiveAndEnabled) Call(b, "OnDisable");
-				if (o is MonoBehaviour)
-				{
-					Call(o, "OnDestroy");
-					behaviours.Remove((MonoBehaviour)o);
-				}
+				if (o is MonoBehaviour && ((MonoBehaviour)o).awoken) Call(o, "OnDestroy");
+				if (o is MonoBehaviour) behaviours.Remove((MonoBehaviour)o);
 			}
 			o.destroyed = true;
+		}
+
+		internal static void Enable(Component c, bool value)
+		{
+			if (value && !c.awoken)
+			{
+				c.awoken = true;
+				Call(c, "Awake");
+			}
+			Behaviour b = c as Behaviour;
+			if (b != null && b.enabled && !b.destroyed) Call(b, value ? "OnEnable" : "OnDisable");
 		}
 
 		internal static bool Call(object target, string method)

@@ -45,5 +45,22 @@ namespace UnityEngine
 		public float r, g, b, a;
 		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 		public static Color clear { get { return new Color(0, 0, 0, 0); } }
+		public static Color yellow { get { return new Color(1, 0.92f, 0.016f, 1); } }
+		public static Color green { get { return new Color(0, 1, 0, 1); } }
+	}
+}
+
+namespace UnityEngine
+{
+	public static class Mathf
+	{
+		public static float Max(float a, float b) { return System.Math.Max(a, b); }
+		public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
+	}
+
+	public static class Random
+	{
+		static System.Random random = new System.Random();
+		public static int Range(int min, int max) { return random.Next(min, max); }
 	}
 }
