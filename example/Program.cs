@@ -18,13 +18,21 @@ public static class Example
 			case "keyboard": Keyboard(args[1], args[2], args.Length > 3 ? args[3] : string.Empty); break;
 			case "cut": Cut(float.Parse(args[1]), Text(args[2])); break;
 			case "linebreak": LineBreak(float.Parse(args[1]), Text(args[2]), args); break;
+			case "changepassword": ChangePassword(args); break;
+			case "importoldcloud": ImportOldCloud(args[1] == "yes"); break;
+			case "storesave": StoreSave(args); break;
+			case "resetpassword": ResetPassword(args); break;
 			default:
 				Console.WriteLine("usage: Example chat HOST PORT ID NAME [MESSAGE...]\n" +
 					"       Example scroll DRAG_PIXELS WHEEL\n" +
 					"       Example slider FROM_X TO_X\n" +
 					"       Example keyboard LABEL KEYBOARD_TEXT [TYPED]\n" +
 					"       Example cut WIDTH TEXT\n" +
-					"       Example linebreak WIDTH TEXT [remove] [single] [keep=N] [justify] [dontremove]");
+					"       Example linebreak WIDTH TEXT [remove] [single] [keep=N] [justify] [dontremove]\n" +
+					"       Example changepassword URL EMAIL PASSWORD OLD NEW REPEAT [remember]\n" +
+					"       Example importoldcloud yes|no\n" +
+					"       Example storesave URL EMAIL PASSWORD SAVE\n" +
+					"       Example resetpassword URL EMAIL");
 				Environment.Exit(2);
 				break;
 		}
@@ -160,6 +168,108 @@ public static class Example
 		Engine.RunFrame();
 		foreach (string line in mesh.text.Split('\n'))
 			Console.WriteLine("|" + line + "|");
+	}
+
+	public static CloudSave_Controller CloudScene()
+	{
+		Scene();
+		if (CloudSave_Controller.Instance) return CloudSave_Controller.Instance;
+		new GameObject("Game").AddComponent<ExampleGame>();
+		return Add<CloudSave_Controller>("CloudSave", Vector3.zero, null, c =>
+		{
+			c.changePasswordScreen = Add<CloudSave_Screen_ChangePassword>("ChangePassword", Vector3.zero, c.transform, s =>
+			{
+				Add<UnityEngine.UI.Text>("Title", new Vector3(0, 4, 0), s.transform, t => t.text = "tCloudChangePasswordTitle");
+				s.emailText = Add<TextMesh>("Email", new Vector3(0, 3, 0), s.transform, t => { });
+				s.oldPasswordField = Field("Old", 2, s.transform);
+				s.newPasswordField = Field("New", 1, s.transform);
+				s.repeatNewPasswordField = Field("Repeat", 0, s.transform);
+				s.messageField = Add<TextMesh>("Message", new Vector3(0, -1, 0), s.transform, t => { });
+			});
+			c.importOldCloudMessageScreen = Add<CloudSave_Screen_ImportOldCloudMessage>("ImportOldCloud", Vector3.zero, c.transform, s => { });
+		});
+	}
+
+	static MUI_InputText Field(string name, float y, Transform screen)
+	{
+		return Add<MUI_InputText>(name, new Vector3(-3, y, 0), screen, f => f.gameObject.AddComponent<BoxCollider>());
+	}
+
+	public static void Type(MUI_InputText field, string text)
+	{
+		Vector3 at = field.transform.position;
+		Press(500 + 100 * at.x, 500 + 100 * at.y, 500 + 100 * at.x, 500 + 100 * at.y);
+		Input.inputString = text;
+		Engine.RunFrame();
+	}
+
+	public static void RunCoroutines()
+	{
+		for (Stopwatch clock = Stopwatch.StartNew(); Engine.coroutineCount > 0 && clock.ElapsedMilliseconds < 10000; Thread.Sleep(5))
+			Engine.RunFrame();
+		Engine.RunFrame();
+	}
+
+	static void ChangePassword(string[] args)
+	{
+		CloudSave_Config.URLtoServer = args[1];
+		CloudSave_UserSession.logged_email = args[2];
+		CloudSave_UserSession.logged_password = args[3];
+		PlayerPrefs.SetInt("CloudSave_rememberpassword", Array.IndexOf(args, "remember") > 0 ? 1 : 0);
+		CloudSave_Screen_ChangePassword screen = CloudScene().changePasswordScreen;
+		screen.ActivateScreen();
+		Engine.RunFrame();
+		Console.WriteLine(screen.GetComponentsInChildren<UnityEngine.UI.Text>(true)[0].text + " (" + screen.emailText.text + ")");
+		Type(screen.oldPasswordField, args[4]);
+		Type(screen.newPasswordField, args[5]);
+		Type(screen.repeatNewPasswordField, args[6]);
+		screen.OnClickChangePassword();
+		RunCoroutines();
+		Console.WriteLine(screen.messageField.text);
+		Console.WriteLine("session password: " + CloudSave_UserSession.logged_password + ", remembered password: " + PlayerPrefs.GetString("CloudSave_password"));
+	}
+
+	static void ImportOldCloud(bool yes)
+	{
+		CloudSave_Screen_ImportOldCloudMessage screen = CloudScene().importOldCloudMessageScreen;
+		screen.ActivateScreen();
+		if (yes)
+			screen.OnClickYes();
+		else
+			screen.OnClickNo();
+		Console.WriteLine("message shown: " + screen.gameObject.activeSelf);
+	}
+
+	class PrintingCallback : CloudSave_CoroutineCallback
+	{
+		public void OnStartCoroutine(CloudSave_ServerCoroutine coroutine) { }
+		public void OnEndCoroutine(CloudSave_ServerCoroutine coroutine) { }
+		public void InfoMessage(string strMsg) { Console.WriteLine(CloudSave_Screen.TranslateTextWithErrorParse(strMsg)); }
+		public void InfoMessage(string strMsg1, string strMsg2) { InfoMessage(strMsg1 + " " + strMsg2); }
+	}
+
+	public static T Run<T>(CloudSave_ServerCoroutine.CoroutineType type, string url, Action<T> init) where T : CloudSave_ServerCoroutine
+	{
+		CloudSave_Config.URLtoServer = url;
+		CloudScene();
+		T coroutine = (T)CloudSave_ServerCoroutine.Instantiate(type, new PrintingCallback());
+		init(coroutine);
+		coroutine.StartCoroutine(coroutine.Run());
+		RunCoroutines();
+		Console.WriteLine(type + (coroutine.GetResult() ? " done" : " failed"));
+		return coroutine;
+	}
+
+	static void StoreSave(string[] args)
+	{
+		CloudSave_UserSession.logged_email = args[2];
+		CloudSave_UserSession.logged_password = args[3];
+		Run<CloudSave_ServerCoroutine_StoreGameSave>(CloudSave_ServerCoroutine.CoroutineType.StoreGameSave, args[1], c => c.InitParams(args[4]));
+	}
+
+	static void ResetPassword(string[] args)
+	{
+		Run<CloudSave_ServerCoroutine_SendResetPassword>(CloudSave_ServerCoroutine.CoroutineType.SendResetPassword, args[1], c => c.InitParams(args[2]));
 	}
 
 	static void RunFrames(int ms)

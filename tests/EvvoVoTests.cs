@@ -11,14 +11,19 @@ using Xunit;
 
 public static class Host
 {
-	public static string Errors(Action action)
+	public static string Log(Action action)
 	{
-		TextWriter old = Console.Error;
-		StringWriter errors = new StringWriter();
-		Console.SetError(errors);
+		TextWriter oldOut = Console.Out, oldError = Console.Error;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		Console.SetError(log);
 		try { action(); }
-		finally { Console.SetError(old); }
-		return errors.ToString();
+		finally
+		{
+			Console.SetOut(oldOut);
+			Console.SetError(oldError);
+		}
+		return log.ToString();
 	}
 
 	public static bool FramesUntil(Func<bool> done, int ms = 5000)
@@ -76,7 +81,7 @@ public class EvvoVoTests
 	{
 		NetByteStream s = new NetByteStream();
 		s.Write((short)1);
-		string errors = Host.Errors(() =>
+		string errors = Host.Log(() =>
 		{
 			Assert.Equal(0, s.Read<int>());
 			Assert.Equal(Vector3.zero, s.Read<Vector3>());
@@ -86,7 +91,7 @@ public class EvvoVoTests
 		Assert.Contains("string length - not enough data", errors);
 
 		s.ClearWrite(100);
-		Assert.Contains("byte[] data - not enough data", Host.Errors(() => Assert.Null(s.Read<byte[]>())));
+		Assert.Contains("byte[] data - not enough data", Host.Log(() => Assert.Null(s.Read<byte[]>())));
 	}
 
 	[Fact]
@@ -142,7 +147,7 @@ public class EvvoVoTests
 		Assert.True(guest.IsDestroyed());
 		Assert.DoesNotContain(guest, session.GetPlayers());
 		Assert.False(host.IsPlayerConnectedDirectly(2));
-		Assert.Contains("not valid", Host.Errors(() => guest.GetRTT()));
+		Assert.Contains("not valid", Host.Log(() => guest.GetRTT()));
 
 		NetByteStream s = new NetByteStream();
 		s.Write(host);

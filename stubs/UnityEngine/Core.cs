@@ -213,6 +213,8 @@ namespace UnityEngine
 		internal static List<Coroutine> coroutines = new List<Coroutine>();
 		internal static List<Object> destroyQueue = new List<Object>();
 
+		public static int coroutineCount { get { return coroutines.Count; } }
+
 		public static void RunFrame()
 		{
 			foreach (MonoBehaviour b in behaviours.ToArray())
