@@ -6,7 +6,7 @@ namespace UnityEngine
 {
 	public struct Bounds
 	{
-		public Vector3 center, size;
+		public Vector3 size;
 	}
 
 	public class Renderer : Component
@@ -17,7 +17,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				Bounds b = new Bounds { center = transform.position };
+				Bounds b = new Bounds();
 				TextMesh text = GetComponent<TextMesh>();
 				if (text == null) return b;
 				string[] lines = text.text.Split('\n');
@@ -54,7 +54,6 @@ namespace UnityEngine
 	{
 		public Vector3 point;
 		public Collider collider;
-		public Transform transform { get { return collider.transform; } }
 	}
 
 	public class Camera : Behaviour

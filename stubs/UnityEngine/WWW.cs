@@ -15,7 +15,7 @@ namespace UnityEngine
 		public void AddField(string fieldName, string value) { fields.Add(fieldName, value); }
 	}
 
-	public class WWW : YieldInstruction, IDisposable
+	public class WWW : YieldInstruction
 	{
 		volatile bool done;
 
