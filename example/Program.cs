@@ -205,8 +205,7 @@ public static class Example
 
 	public static void RunCoroutines()
 	{
-		for (Stopwatch clock = Stopwatch.StartNew(); Engine.coroutineCount > 0 && clock.ElapsedMilliseconds < 10000; Thread.Sleep(5))
-			Engine.RunFrame();
+		RunFramesUntil(() => Engine.coroutineCount == 0, 10000);
 		Engine.RunFrame();
 	}
 
@@ -272,10 +271,11 @@ public static class Example
 		Run<CloudSave_ServerCoroutine_SendResetPassword>(CloudSave_ServerCoroutine.CoroutineType.SendResetPassword, args[1], c => c.InitParams(args[2]));
 	}
 
-	static void RunFrames(int ms)
+	public static bool RunFramesUntil(Func<bool> done, int ms)
 	{
-		for (Stopwatch clock = Stopwatch.StartNew(); clock.ElapsedMilliseconds < ms; Thread.Sleep(10))
+		for (Stopwatch clock = Stopwatch.StartNew(); !done() && clock.ElapsedMilliseconds < ms; Thread.Sleep(5))
 			Engine.RunFrame();
+		return done();
 	}
 
 	static void Chat(string[] args)
@@ -287,8 +287,8 @@ public static class Example
 		Networking.Instance.AddTask(room);
 		for (int i = 5; i < args.Length; ++i)
 			room.Send(args[i]);
-		RunFrames(3000);
+		RunFramesUntil(() => false, 3000);
 		room.Disconnect();
-		RunFrames(100);
+		RunFramesUntil(() => false, 100);
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using EvvoVo;
@@ -24,13 +23,6 @@ public static class Host
 			Console.SetError(oldError);
 		}
 		return log.ToString();
-	}
-
-	public static bool FramesUntil(Func<bool> done, int ms = 5000)
-	{
-		for (Stopwatch clock = Stopwatch.StartNew(); !done() && clock.ElapsedMilliseconds < ms; Thread.Sleep(5))
-			Engine.RunFrame();
-		return done();
 	}
 }
 
@@ -196,15 +188,15 @@ public class EvvoVoTests
 		NetChatRoomTask bob = new NetChatRoomTask(server.Port, 2, "bob", (port, n) => counts.Add(n),
 			(port, id, name, chat) => heard.Add(port + " " + id + " " + name + " " + chat + " " + (Thread.CurrentThread == game)));
 		Networking.Instance.AddTask(bob);
-		Assert.True(Host.FramesUntil(() => counts.Contains(1)));
+		Assert.True(Example.RunFramesUntil(() => counts.Contains(1), 5000));
 		Networking.Instance.AddTask(alice);
 		alice.Send("hi: bob");
 		alice.Send("again");
-		Assert.True(Host.FramesUntil(() => heard.Count == 2));
+		Assert.True(Example.RunFramesUntil(() => heard.Count == 2, 5000));
 		Assert.Equal(server.Port + " 1 alice hi: bob True", heard[0]);
 		Assert.Equal(server.Port + " 1 alice again True", heard[1]);
 		alice.Disconnect();
-		Assert.True(Host.FramesUntil(() => counts.Count == 3));
+		Assert.True(Example.RunFramesUntil(() => counts.Count == 3, 5000));
 		Assert.Equal(new[] { 1, 2, 1 }, counts);
 		bob.Disconnect();
 		server.Stop();
