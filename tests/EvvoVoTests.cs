@@ -66,6 +66,9 @@ public class EvvoVoTests
 		Assert.Equal(new Quaternion(0, 1, 0, 0), s.Read<Quaternion>());
 		Assert.Equal(12, s.Read<PacketType>().GetPacketType());
 		Assert.Equal(0, s.GetLeftReadLength());
+
+		s.ClearWrite(new[] { "c" });
+		Assert.Equal(new[] { "c" }, s.Read<string[]>());
 	}
 
 	[Fact]
@@ -84,6 +87,9 @@ public class EvvoVoTests
 
 		s.ClearWrite(100);
 		Assert.Contains("byte[] data - not enough data", Host.Log(() => Assert.Null(s.Read<byte[]>())));
+
+		s.ClearWrite((short)1, false, "p", 0u, 0u, string.Empty, -1);
+		Assert.Contains("array size -1", Host.Log(() => Assert.Empty(s.Read<NetPlayer>().GetCustomParams())));
 	}
 
 	[Fact]

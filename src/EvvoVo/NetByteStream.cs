@@ -327,6 +327,12 @@ namespace EvvoVo
 
 		public void Write(params Object[] args)
 		{
+			if (args is String[])
+			{
+				Write((Object)args);
+				return;
+			}
+
 			foreach (object arg in args)
 				Write(arg);
 		}

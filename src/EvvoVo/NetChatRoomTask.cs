@@ -97,10 +97,16 @@ namespace EvvoVo
 			}
 
 			if(!disconnect && tcpClient != null && netStream != null && netStream.CanRead && netStream.DataAvailable) {
-				while(netStream.DataAvailable) {
-					int read = netStream.Read(readBuff, 0, readBuff.Length);
+				try {
+					while(netStream.DataAvailable) {
+						int read = netStream.Read(readBuff, 0, readBuff.Length);
 
-					readStream.WriteRawBytes(readBuff, read);
+						readStream.WriteRawBytes(readBuff, read);
+					}
+				}
+				catch(System.Exception e) {
+					Networking.InternalLogError("NetChatRoomTask: TcpClient Read exception " + e);
+					disconnect = true;
 				}
 
 				int leftBefore;

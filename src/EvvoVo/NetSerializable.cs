@@ -226,6 +226,11 @@ namespace EvvoVo
             {
                 int size = 0;
                 stream.Read(ref size);
+                if (size < 0 || size > stream.GetLeftReadLength())
+                {
+                    Networking.InternalLogError("NetSerializable.Serialized: array size " + size + " - not enough data in buffer for read");
+                    size = 0;
+                }
                 arg = new T[size];
                 for (int i = 0; i < size; ++i)
                     arg[i] = stream.Read<T>();
