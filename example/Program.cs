@@ -247,11 +247,11 @@ public static class Example
 		public void InfoMessage(string strMsg1, string strMsg2) { InfoMessage(strMsg1 + " " + strMsg2); }
 	}
 
-	public static T Run<T>(CloudSave_ServerCoroutine.CoroutineType type, string url, Action<T> init) where T : CloudSave_ServerCoroutine
+	public static T Run<T>(CloudSave_ServerCoroutine.CoroutineType type, string url, Action<T> init, CloudSave_CoroutineCallback callback = null) where T : CloudSave_ServerCoroutine
 	{
 		CloudSave_Config.URLtoServer = url;
 		CloudScene();
-		T coroutine = (T)CloudSave_ServerCoroutine.Instantiate(type, new PrintingCallback());
+		T coroutine = (T)CloudSave_ServerCoroutine.Instantiate(type, callback ?? new PrintingCallback());
 		init(coroutine);
 		coroutine.StartCoroutine(coroutine.Run());
 		RunCoroutines();

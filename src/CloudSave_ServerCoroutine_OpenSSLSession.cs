@@ -32,7 +32,7 @@ public class CloudSave_ServerCoroutine_OpenSSLSession : CloudSave_ServerCoroutin
 			form.AddField("GameName", GetGameID());
 			form.AddField("GameVersion", GetGameVersion());
 
-			WWW w = new WWW(CloudSave_Config.URLtoServer, form);
+			WWW w = new WWW(CloudSave_Utils.GetUrlWithSecureProtocol(CloudSave_Config.URLtoServer), form);
 			InfoMessage("tCloudConnectionInProgress");
 			yield return w;
 
@@ -45,6 +45,7 @@ public class CloudSave_ServerCoroutine_OpenSSLSession : CloudSave_ServerCoroutin
 				Debug.LogError("Server can't be reached. Did you configure the CloudSave_Config.cs script ?\nMake sure the Server.php script is correctly placed, and your CloudSave_Config.cs (in game) AND CloudSave_Config.php (on server) scripts are corrects.\n" + w.error);
 				CallOnEnd();
 				yield return false;
+				yield break;
 			}
 			else 
 			{

@@ -74,6 +74,7 @@ public class CloudSave_ServerCoroutine_StoreGameSave : CloudSave_ServerCoroutine
 				Debug.LogError("Server can't be reached. Did you configure the CloudSave_Config.cs script ?\nMake sure the Server.php script is well placed, and your CloudSave_Config.cs (in game) AND CloudSave_Config.php (on server) scripts are corrects.\n" + w.error);
 				CallOnEnd();
 				yield return false;
+				yield break;
 			}
 			else 
 			{

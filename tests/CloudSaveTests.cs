@@ -11,6 +11,15 @@ using Type = CloudSave_ServerCoroutine.CoroutineType;
 
 public class CloudSaveTests
 {
+	class EndCount : CloudSave_CoroutineCallback
+	{
+		public int ends;
+		public void OnStartCoroutine(CloudSave_ServerCoroutine coroutine) { }
+		public void OnEndCoroutine(CloudSave_ServerCoroutine coroutine) { ++ends; }
+		public void InfoMessage(string strMsg) { }
+		public void InfoMessage(string strMsg1, string strMsg2) { }
+	}
+
 	static string url = "http://127.0.0.1:" + FreePort() + "/";
 	static CloudSaveServer server = StartServer();
 
@@ -106,6 +115,10 @@ public class CloudSaveTests
 		string log = Host.Log(() => Assert.False(Example.Run<CloudSave_ServerCoroutine_StoreGameSave>(Type.StoreGameSave, url, c => c.InitParams("x")).GetResult()));
 		Assert.Contains("Wrong password.", log);
 		Assert.Equal("gold=120", server.saves["ann@example.com/slot1"]);
+
+		EndCount count = new EndCount();
+		Example.Run<CloudSave_ServerCoroutine_StoreGameSave>(Type.StoreGameSave, "http://127.0.0.1:" + FreePort() + "/", c => c.InitParams("x"), count);
+		Assert.Equal(1, count.ends);
 	}
 
 	[Fact]
@@ -116,6 +129,10 @@ public class CloudSaveTests
 			Assert.True(Example.Run<CloudSave_ServerCoroutine_SendResetPassword>(Type.SendResetPassword, url, c => c.InitParams("ann@example.com")).GetResult())));
 		Assert.Contains("No account has the email bob@example.com", Host.Log(() =>
 			Assert.False(Example.Run<CloudSave_ServerCoroutine_SendResetPassword>(Type.SendResetPassword, url, c => c.InitParams("bob@example.com")).GetResult())));
+
+		EndCount count = new EndCount();
+		Example.Run<CloudSave_ServerCoroutine_SendResetPassword>(Type.SendResetPassword, "http://127.0.0.1:" + FreePort() + "/", c => c.InitParams("ann@example.com"), count);
+		Assert.Equal(1, count.ends);
 	}
 
 	[Fact]
@@ -130,6 +147,15 @@ public class CloudSaveTests
 		Login(string.Empty, string.Empty);
 		string closed = "http://127.0.0.1:" + FreePort() + "/";
 		Assert.Contains("The server can't be reached.", Host.Log(() => Example.Run<CloudSave_ServerCoroutine_OpenSSLSession>(Type.OpenSSLSession, closed, c => { })));
+		Assert.False(CloudSave_UserSession.IsEncryptionEstablished());
+		EndCount count = new EndCount();
+		Example.Run<CloudSave_ServerCoroutine_OpenSSLSession>(Type.OpenSSLSession, closed, c => { }, count);
+		Assert.Equal(1, count.ends);
+
+		CloudSave_Config.useEncryption = true;
+		string log = Host.Log(() => Example.Run<CloudSave_ServerCoroutine_OpenSSLSession>(Type.OpenSSLSession, url, c => { }));
+		CloudSave_Config.useEncryption = false;
+		Assert.DoesNotContain("RSA security established.", log);
 		Assert.False(CloudSave_UserSession.IsEncryptionEstablished());
 	}
 
