@@ -121,8 +121,8 @@ namespace EvvoVo
             Serialized(ref publicIPfromUPnPByte);
             Serialized(ref publicNatTypeByte);
 
-            privatePort = (int)privatePortShort;
-            publicPort = (int)publicPortShort;
+            privatePort = privatePortShort;
+            publicPort = publicPortShort;
             publicIPfromUPnP = publicIPfromUPnPByte != 0;
             publicNatType = (NatType)publicNatTypeByte;
         }

@@ -346,43 +346,42 @@ namespace EvvoVo
 		// read from stream with needed without conversion
 		public T Read<T>()
 		{
-			System.Type type = typeof(T);
-			return (T)Read(type);
+			return (T)Read(typeof(T));
 		}
 
 		public void Read(ref byte[] arg)
 		{
-			arg = (byte[])Read<byte[]>();
+			arg = Read<byte[]>();
 		}
 
 		public void Read(ref String[] arg)
 		{
-			arg = (String[])Read<String[]>();
+			arg = Read<String[]>();
 		}
 
 		public void Read(ref int[] arg)
 		{
-			arg = (int[])Read<int[]>();
+			arg = Read<int[]>();
 		}
 
 		public void Read(ref uint[] arg)
 		{
-			arg = (uint[])Read<uint[]>();
+			arg = Read<uint[]>();
 		}
 
 		public void Read(ref short[] arg)
 		{
-			arg = (short[])Read<short[]>();
+			arg = Read<short[]>();
 		}
 
 		public void Read(ref float[] arg)
 		{
-			arg = (float[])Read<float[]>();
+			arg = Read<float[]>();
 		}
 
 		public void Read(ref NetByteStream arg)
 		{
-			arg = (NetByteStream)Read<NetByteStream>();
+			arg = Read<NetByteStream>();
 		}
 
 		public void Read(ref NetSerializable arg)
@@ -392,97 +391,97 @@ namespace EvvoVo
 
 		public void Read(ref String arg)
 		{
-			arg = (String)Read<String>();
+			arg = Read<String>();
 		}
 
 		public void Read(ref byte arg)
 		{
-			arg = (byte)Read<byte>();
+			arg = Read<byte>();
 		}
 
 		public void Read(ref sbyte arg)
 		{
-			arg = (sbyte)Read<sbyte>();
+			arg = Read<sbyte>();
 		}
 
 		public void Read(ref char arg)
 		{
-			arg = (char)Read<char>();
+			arg = Read<char>();
 		}
 
 		public void Read(ref bool arg)
 		{
-			arg = (bool)Read<bool>();
+			arg = Read<bool>();
 		}
 
 		public void Read(ref short arg)
 		{
-			arg = (short)Read<short>();
+			arg = Read<short>();
 		}
 
 		public void Read(ref ushort arg)
 		{
-			arg = (ushort)Read<ushort>();
+			arg = Read<ushort>();
 		}
 
 		public void Read(ref int arg)
 		{
-			arg = (int)Read<int>();
+			arg = Read<int>();
 		}
 
 		public void Read(ref uint arg)
 		{
-			arg = (uint)Read<uint>();
+			arg = Read<uint>();
 		}
 
 		public void Read(ref long arg)
 		{
-			arg = (long)Read<long>();
+			arg = Read<long>();
 		}
 
 		public void Read(ref ulong arg)
 		{
-			arg = (ulong)Read<ulong>();
+			arg = Read<ulong>();
 		}
 
 		public void Read(ref float arg)
 		{
-			arg = (float)Read<float>();
+			arg = Read<float>();
 		}
 
 		public void Read(ref double arg)
 		{
-			arg = (double)Read<double>();
+			arg = Read<double>();
 		}
 
 		public void Read(ref Vector2 arg)
 		{
-			arg = (Vector2)Read<Vector2>();
+			arg = Read<Vector2>();
 		}
 
 		public void Read(ref Vector3 arg)
 		{
-			arg = (Vector3)Read<Vector3>();
+			arg = Read<Vector3>();
 		}
 
 		public void Read(ref Vector4 arg)
 		{
-			arg = (Vector4)Read<Vector4>();
+			arg = Read<Vector4>();
 		}
 
 		public void Read(ref Color arg)
 		{
-			arg = (Color)Read<Color>();
+			arg = Read<Color>();
 		}
 
 		public void Read(ref Quaternion arg)
 		{
-			arg = (Quaternion)Read<Quaternion>();
+			arg = Read<Quaternion>();
 		}
 
 		public void Read(ref PacketType arg)
 		{
-			arg = (PacketType)Read<PacketType>();
+			arg = Read<PacketType>();
 		}
 
 		// read from stream with needed without conversion
@@ -726,7 +725,7 @@ namespace EvvoVo
 
 				if (type == typeof(byte))
 				{
-					result = (byte)data[pos];
+					result = data[pos];
 				}
 				else if (type == typeof(sbyte))
 				{
@@ -734,43 +733,43 @@ namespace EvvoVo
 				}
 				else if (type == typeof(char))
 				{
-					result = (char)BitConverter.ToChar(data, pos);
+					result = BitConverter.ToChar(data, pos);
 				}
 				else if (type == typeof(bool))
 				{
-					result = (bool)(data[pos] != 0);
+					result = data[pos] != 0;
 				}
 				else if (type == typeof(short))
 				{
-					result = (short)BitConverter.ToInt16(data, pos);
+					result = BitConverter.ToInt16(data, pos);
 				}
 				else if (type == typeof(ushort))
 				{
-					result = (ushort)BitConverter.ToUInt16(data, pos);
+					result = BitConverter.ToUInt16(data, pos);
 				}
 				else if (type == typeof(int))
 				{
-					result = (int)BitConverter.ToInt32(data, pos);
+					result = BitConverter.ToInt32(data, pos);
 				}
 				else if (type == typeof(uint))
 				{
-					result = (uint)BitConverter.ToUInt32(data, pos);
+					result = BitConverter.ToUInt32(data, pos);
 				}
 				else if (type == typeof(long))
 				{
-					result = (long)BitConverter.ToInt64(data, pos);
+					result = BitConverter.ToInt64(data, pos);
 				}
 				else if (type == typeof(ulong))
 				{
-					result = (ulong)BitConverter.ToUInt64(data, pos);
+					result = BitConverter.ToUInt64(data, pos);
 				}
 				else if (type == typeof(float))
 				{
-					result = (float)BitConverter.ToSingle(data, pos);
+					result = BitConverter.ToSingle(data, pos);
 				}
 				else if (type == typeof(double))
 				{
-					result = (double)BitConverter.ToDouble(data, pos);
+					result = BitConverter.ToDouble(data, pos);
 				}
 				else if (type == typeof(Vector2))
 				{
@@ -958,15 +957,15 @@ namespace EvvoVo
 			else if (type == typeof(sbyte))
 				return (sbyte)0;
 			else if (type == typeof(char))
-				return (char)'\0';
+				return '\0';
 			else if (type == typeof(bool))
-				return (bool)false;
+				return false;
 			else if (type == typeof(short))
 				return (short)0;
 			else if (type == typeof(ushort))
 				return (ushort)0;
 			else if (type == typeof(int))
-				return (int)0;
+				return 0;
 			else if (type == typeof(uint))
 				return (uint)0;
 			else if (type == typeof(long))
