@@ -163,9 +163,9 @@ namespace EvvoVo
 		protected void ProcessReadStream()
 		{
 			//parse header:: length = 4::ascii num 
-			if(readHeader && readStream.GetLeftReadLength() >= 4) {
+			if(readHeader && readStream.GetLeftReadLength() >= header_length) {
 				string headerStr = String.Empty;
-				for(int i = 0; i < 4; i++) {
+				for(int i = 0; i < header_length; i++) {
 					headerStr += (char)readStream.Read<byte>();
 				}
 				headerStr = headerStr.Trim();
@@ -188,8 +188,7 @@ namespace EvvoVo
 				currBodySize = 0;
 
 				//callback or inGameThread to action
-				string readData = String.Empty;
-				readData = System.Text.Encoding.UTF8.GetString(rawData, 0, rawData.Length);
+				string readData = System.Text.Encoding.UTF8.GetString(rawData, 0, rawData.Length);
 
 				//preapre to ProcessReadChat
 				ProcessReadChat(readData);
