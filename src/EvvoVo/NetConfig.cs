@@ -37,7 +37,7 @@ namespace EvvoVo
         public static DebugLevel debugLevel = DebugLevel.Error;
 
         public static int defaultSessionGamePort = 27015;
-        public static bool defaultSessionOpenUPpP = true;
+        public static bool defaultSessionOpenUPnP = true;
         public static bool defaultSessionGetPublicAddress = true;
         public static bool defaultSessionRegisterOnMasterServer = true;
         public static bool defaultSessionBroadcastSessionOnLAN = true;

@@ -10,7 +10,7 @@ namespace EvvoVo
     {
         public int          gamePort = NetConfig.defaultSessionGamePort;
 
-        public bool         openUPnP = NetConfig.defaultSessionOpenUPpP;
+        public bool         openUPnP = NetConfig.defaultSessionOpenUPnP;
         public bool         getPublicAddress = NetConfig.defaultSessionGetPublicAddress;
 
         public bool         registerOnMasterServer = NetConfig.defaultSessionRegisterOnMasterServer;
