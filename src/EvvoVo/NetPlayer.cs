@@ -199,7 +199,7 @@ namespace EvvoVo
         public void InitConnectingAddress(NetEndPoint endPoint)
         {
             VerifyValid();
-            Networking.InternalLog(DebugLevel.Notice, "NetworkingPlayer.InitConnectingAddress: id=" + GetPlayerID() + " endPoint=" + endPoint);
+            Networking.InternalLog(DebugLevel.Notice, "NetPlayer.InitConnectingAddress: id=" + GetPlayerID() + " endPoint=" + endPoint);
 
             if (connectingEndPoint1 != null)
                 connectingEndPoint1 = endPoint;
@@ -208,7 +208,7 @@ namespace EvvoVo
         public void InitConnectedAddress(NetEndPoint endPoint)
         {
             VerifyValid();
-            Networking.InternalLog(DebugLevel.Notice, "NetworkingPlayer.InitConnectedAddress: id=" + GetPlayerID() + " endPoint=" + endPoint);
+            Networking.InternalLog(DebugLevel.Notice, "NetPlayer.InitConnectedAddress: id=" + GetPlayerID() + " endPoint=" + endPoint);
 
             connectedEndPoint = endPoint;
             connectingEndPoint1 = null;
@@ -218,7 +218,7 @@ namespace EvvoVo
         public void InitConnectedPlayerID(short _playerID)
         {
             VerifyValid();
-            Networking.InternalLog(DebugLevel.Notice, "NetworkingPlayer.InitConnectedPlayerID: id=" + _playerID);
+            Networking.InternalLog(DebugLevel.Notice, "NetPlayer.InitConnectedPlayerID: id=" + _playerID);
             playerID = _playerID;
         }
 
@@ -228,7 +228,7 @@ namespace EvvoVo
             if (!IsPlayerConnectedDirectly(playerID))
             {
                 playersConnectedDirectly.Add(playerID);
-                Networking.InternalLog(DebugLevel.Notice, "NetworkingPlayer.AddPlayerConnectedDirectly: id=" + playerID);
+                Networking.InternalLog(DebugLevel.Notice, "NetPlayer.AddPlayerConnectedDirectly: id=" + playerID);
             }
         }
 
