@@ -33,9 +33,9 @@ public class CloudSave_ServerCoroutine_SendResetPassword : CloudSave_ServerCorou
 		// first, establish OpenSSL connexion
 		if (CloudSave_UserSession.IsEncryptionEstablished() == false)
 		{
-			CloudSave_ServerCoroutine openSLL = CloudSave_ServerCoroutine.Instantiate(CoroutineType.OpenSSLSession, new CloudSave_CoroutineCallback_InfoOnly(callback));
-			yield return StartCoroutine(openSLL.Run());
-			openSLL.Destroy();
+			CloudSave_ServerCoroutine openSSL = CloudSave_ServerCoroutine.Instantiate(CoroutineType.OpenSSLSession, new CloudSave_CoroutineCallback_InfoOnly(callback));
+			yield return StartCoroutine(openSSL.Run());
+			openSSL.Destroy();
 		}
 
 		// OpenSSL is established and email is correct?

@@ -35,9 +35,9 @@ public class CloudSave_ServerCoroutine_StoreGameSave : CloudSave_ServerCoroutine
 		// first, establish OpenSSL connexion
 		if (CloudSave_UserSession.IsEncryptionEstablished() == false)
 		{
-			CloudSave_ServerCoroutine openSLL = CloudSave_ServerCoroutine.Instantiate(CoroutineType.OpenSSLSession, new CloudSave_CoroutineCallback_InfoOnly(callback));
-			yield return StartCoroutine(openSLL.Run());
-			openSLL.Destroy();
+			CloudSave_ServerCoroutine openSSL = CloudSave_ServerCoroutine.Instantiate(CoroutineType.OpenSSLSession, new CloudSave_CoroutineCallback_InfoOnly(callback));
+			yield return StartCoroutine(openSSL.Run());
+			openSSL.Destroy();
 		}
 
 		// OpenSSL is established and user is logged in?
