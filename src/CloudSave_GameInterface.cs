@@ -65,7 +65,7 @@ public class CloudSave_GameInterface : MonoBehaviour {
 
 	public virtual uint GetSaveCloudUserId() {
 		Debug.LogError("must be implemented");
-		return (uint)0;
+		return 0;
 	}
 
 	public virtual string GetSaveName() {
