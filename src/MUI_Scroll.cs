@@ -95,8 +95,7 @@ public class MUI_Scroll : MonoBehaviour {
 				mulScale = 1/MUI_data.scale;
 			
 			pos = transform.localPosition;
-			Vector3 startPos = MUI_Input.vDrag;
-			pos += startPos*mulScale*speed/MUI_Screen.height;
+			pos += MUI_Input.vDrag*mulScale*speed/MUI_Screen.height;
 
 			Clamp();
 					
@@ -113,8 +112,7 @@ public class MUI_Scroll : MonoBehaviour {
 				if (scrollWithMe) diff = scrollWithMe.localPosition-transform.localPosition;
 				
 				pos = transform.localPosition;
-				Vector3 startPos = new Vector3(0,val,0);
-				pos += startPos*speed;
+				pos += new Vector3(0,val,0)*speed;
 
 				Clamp();
 						
